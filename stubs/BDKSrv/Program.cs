@@ -30,7 +30,7 @@ namespace BDKSrv
         public static ServiceHost Abrir(string valueA, string valueB)
         {
             ServiceHost host = new ServiceHost(typeof(KBpProtoWCF));
-            host.AddServiceEndpoint(typeof(IKBpProtoWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
+            host.AddServiceEndpoint(typeof(IKBpProtoWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://" + valueA + "/" + valueB);
             host.Open();
             return host;
         }

@@ -16,11 +16,12 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// Conecta con el servicio valueB del servidor valueA (host:puerto): net.tcp://{valueA}/{valueB}.
+        /// Conecta con el servicio valueB del servidor valueA (host:puerto): net.tcp://{valueA}/{valueB},
+        /// con seguridad de transporte (credenciales de Windows, cifrado y firmado).
         /// </summary>
         public ServiceWrapper(string valueA, string valueB)
         {
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
             EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + "/" + valueB);
 
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
