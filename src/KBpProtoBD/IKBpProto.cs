@@ -18,7 +18,7 @@ namespace KBpProtoBD
         /// <summary>
         /// Inicializa la comunicación entre el Cliente y el BD-KSrv.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         /// <summary>
         /// Comunicación con BD-KSrv: Programa Login que nos indica si el permiso está Validado o no. Nos define el Permiso.

@@ -25,8 +25,8 @@ namespace KBpProtoBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_servidor;
+        private String g_servicio;
 
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -43,7 +43,7 @@ namespace KBpProtoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -54,13 +54,13 @@ namespace KBpProtoBD
         /// <summary>
         /// Define la comunicacion con el Servidor indicado y se conecta por NET con el Server.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String servidor, String servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
             // Conectamos por NET
-            com = (new ServiceWrapper<IKBpProtoWCF>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<IKBpProtoWCF>(servidor, servicio)).Channel;
         }
 
         private void OnChannelFaulted(Object sender, EventArgs e)

@@ -25,12 +25,12 @@ namespace BDKSrv
         }
 
         /// <summary>
-        /// Abre el servicio en net.tcp://{valueA}/{valueB}, una instancia por sesión.
+        /// Abre el servicio en net.tcp://{servidor}/{servicio}, una instancia por sesión.
         /// </summary>
-        public static ServiceHost Abrir(string valueA, string valueB)
+        public static ServiceHost Abrir(string servidor, string servicio)
         {
             ServiceHost host = new ServiceHost(typeof(KBpProtoWCF));
-            host.AddServiceEndpoint(typeof(IKBpProtoWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://" + valueA + "/" + valueB);
+            host.AddServiceEndpoint(typeof(IKBpProtoWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://" + servidor + "/" + servicio);
             host.Open();
             return host;
         }

@@ -16,13 +16,13 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// Conecta con el servicio valueB del servidor valueA (host:puerto): net.tcp://{valueA}/{valueB},
+        /// Conecta con el servicio del servidor (host:puerto): net.tcp://{servidor}/{servicio},
         /// con seguridad de transporte (credenciales de Windows, cifrado y firmado).
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + "/" + valueB);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + "/" + servicio);
 
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
