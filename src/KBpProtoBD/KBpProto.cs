@@ -105,7 +105,7 @@ namespace KBpProtoBD
 
             try
             {
-                itemResult = (com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData));
+                itemResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (itemResult == null)
                 {
                     return DBNull.Value;
@@ -512,8 +512,7 @@ namespace KBpProtoBD
             try
             {
                 object[] pDataIN_Aux = (object[])pDataIN;
-                int pResult = com.GenerarRMT(pDataIN_Aux);
-                return pResult;
+                return com.GenerarRMT(pDataIN_Aux);
             }
             catch (FaultException excepFault)
             {
