@@ -8,7 +8,7 @@ namespace KBpProtoBD.Tests
 {
     /********************
      * 
-     * Observación:                  Un trabajo de KBpProto por prueba, contra el
+     * Observación:                  Pruebas de KBpProto contra el
      *                               sustituto del BD-KSrv abierto en este proceso.
      * 
      ********************/
